@@ -1,0 +1,7 @@
+namespace Nodus
+{
+	/// <summary>
+	/// Receives the frame's elapsed time with each tick callback.
+	/// </summary>
+	public delegate void TickHandler(float DeltaTime);
+}
