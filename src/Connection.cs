@@ -18,7 +18,7 @@ namespace Nodus
 
         private Connection() { }
 
-        public Connection(Type pType, string Name, object DefaultValue, bool isout = false, bool isoptional = false)
+        public Connection(Type pType, string Name, object DefaultValue = null, bool isout = false, bool isoptional = false)
         {
             VarType = pType.AssemblyQualifiedName;
             VarTypeDisplayName = pType.Name;

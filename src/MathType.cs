@@ -16,5 +16,6 @@ namespace Nodus
 		N_Misc,
 		N_Bool,
 		N_Other,
+		N_Arithmetic,
 	}
 }
