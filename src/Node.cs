@@ -170,9 +170,13 @@ namespace Nodus {
 			NewNode.Position = new Rect(this.Position);
 
 			NewNode.bIsGeneric = bIsGeneric;
-			NewNode.GenericVariable = GenericVariable.DeepCopy();
+			if (GenericVariable != null) {
+				NewNode.GenericVariable = GenericVariable.DeepCopy();
+			}
 
-			NewNode.Target = this.Target.DeepCopy();
+			if (this.Target != null) {
+				NewNode.Target = this.Target.DeepCopy();
+			}
 			NewNode.GraphTarget = this.GraphTarget;
 
 			if (subGraph != null) {
