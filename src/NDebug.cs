@@ -15,8 +15,15 @@ namespace Nodus
 		/// </summary>
 		public static NNodeDebug Add(NNodeDebug New, NNodeDebug Old)
 		{
-			NodeDebugs.Remove(Old);
-			NodeDebugs.Add(New);
+			int Index = NodeDebugs.IndexOf(Old);
+			if (Index >= 0)
+			{
+				NodeDebugs[Index] = New;
+			}
+			else
+			{
+				NodeDebugs.Add(New);
+			}
 			return New;
 		}
 
