@@ -340,9 +340,9 @@ namespace Nodus {
 							for (int i=0; i<Params.Length; i++) {
 								Params[i] = System.Type.GetType(MethodTypeNames[i]);
 							}
-							if (TInfo == null) {
-								TInfo = t.GetMethod(MemberName, Params);
-							}
+						}
+						if (TInfo == null) {
+							TInfo = t.GetMethod(MemberName, Params);
 						}
 					} else {
 						if (TInfo == null) {
@@ -360,7 +360,7 @@ namespace Nodus {
 							}
 						}
 						// Methods from namespaces containing "unity" pass without the attribute.
-						if (TInfo.DeclaringType.Namespace.ToLower().Contains("unity")) {
+						if (TInfo.DeclaringType.Namespace != null && TInfo.DeclaringType.Namespace.ToLower().Contains("unity")) {
 							CheckFunction = true;
 						}
 						if (CheckFunction) {
@@ -508,7 +508,7 @@ namespace Nodus {
 			if (method.ReturnType == typeof(void))
 				retValue = call;
 			else
-				retValue = Expression.Convert(call, method.ReturnType);
+				retValue = Expression.Block(call, Expression.Default(method.ReturnType));
 
 			var lexpr = Expression.Lambda(delegateType, retValue, parameters);
 			return lexpr.Compile();
@@ -547,7 +547,7 @@ namespace Nodus {
 								}
 
 								int Index = Target.OuterIndex;
-								if (Index <= SourceNode.OuterVars.Count) {
+								if (Index < SourceNode.OuterVars.Count) {
 									if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 										EventTarget = AllNodes[Target.Node].OuterVars[Target.OuterIndex].GetObject(false);
 									}
@@ -938,9 +938,9 @@ namespace Nodus {
 				if (SwitchVars.Count > 0) {
 					SwitchVars.RemoveAt(SwitchVars.Count-1);
 				}
-				// The exec outputs shrink by one on each call, independent of whether a case value
-				// was removed.
-				int[] NewNextNodes = new int[NextNodes.Length-1];
+				// The exec outputs shrink by one on each call, down to none, independent of
+				// whether a case value was removed.
+				int[] NewNextNodes = new int[Math.Max(NextNodes.Length-1, 0)];
 				for (int i=0; i<NewNextNodes.Length; i++) {
 					NewNextNodes[i] = NextNodes[i];
 				}
@@ -1035,7 +1035,7 @@ namespace Nodus {
 								}
 								
 								int Index = InnerVars[0].OuterIndex;
-								if (Index <= SourceNode.OuterVars.Count) {
+								if (Index < SourceNode.OuterVars.Count) {
 									if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 										Listener = AllNodes[InnerVars[0].Node].OuterVars[InnerVars[0].OuterIndex].GetObject(false);
 									}
@@ -1122,18 +1122,16 @@ namespace Nodus {
 						Instance = System.Type.GetType(ClassTypeName);
 					}
 
-					// Params and Info are resolved once and cached. Params is filled only when
-					// null, so Info is looked up only on that first pass for methods with
-					// parameters.
+					// Params and Info are resolved once and cached, each while it is still null.
 					if (MethodTypeNames != null && MethodTypeNames.Length > 0) {
 						if (Params == null) {
 							Params = new Type[MethodTypeNames.Length];
 							for (int i=0; i<Params.Length; i++) {
 								Params[i] = System.Type.GetType(MethodTypeNames[i]);
 							}
-							if (Info == null) {
-								Info = Instance.GetMethod(MemberName, Params);
-							}
+						}
+						if (Info == null) {
+							Info = Instance.GetMethod(MemberName, Params);
 						}
 					} else if (Info == null) {
 						Info = Instance.GetMethod(MemberName);
@@ -1189,7 +1187,7 @@ namespace Nodus {
 								int Index = InnerVars[InnerParams].OuterIndex;
 								// Past the source's output count, the value comes from the graph
 								// variable the source node refers to through VariableIndex.
-								if (Index <= SourceNode.OuterVars.Count) {
+								if (Index < SourceNode.OuterVars.Count) {
 									if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 										Parameters[i] = AllNodes[InnerVars[InnerParams].Node].OuterVars[InnerVars[InnerParams].OuterIndex].GetObject(false);
 									}
@@ -1237,7 +1235,7 @@ namespace Nodus {
 									}
 									
 									int Index = Target.OuterIndex;
-									if (Index <= SourceNode.OuterVars.Count) {
+									if (Index < SourceNode.OuterVars.Count) {
 										if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 											EventTarget = AllNodes[Target.Node].OuterVars[Target.OuterIndex].GetObject(false);
 										}
@@ -1373,7 +1371,7 @@ namespace Nodus {
 						}
 
 						int Index = InnerVars[0].OuterIndex;
-						if (Index <= SourceNode.OuterVars.Count) {
+						if (Index < SourceNode.OuterVars.Count) {
 							if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 								InConnection = AllNodes[InnerVars[0].Node].OuterVars[InnerVars[0].OuterIndex].GetObject(false);
 							}
@@ -1389,7 +1387,7 @@ namespace Nodus {
 				// pairs with NextNodes[i].
 				if (InConnection != null) {
 					for (int i=0; i<SwitchVars.Count; i++) {
-						if (SwitchVars[i].GetObject(false).Equals(InConnection)) {
+						if (object.Equals(SwitchVars[i].GetObject(false), InConnection)) {
 							if (NextNodes[i] >= 0 && NextNodes[i] < AllNodes.Length) {
 								if (AllNodes[NextNodes[i]] != null) {
 									AllNodes[NextNodes[i]].Execute(GetNodeIndex(), i, ref LastLoopNodes);
@@ -1428,7 +1426,7 @@ namespace Nodus {
 								}
 								
 								int Index = InnerVars[i].OuterIndex;
-								if (Index <= SourceNode.OuterVars.Count) {
+								if (Index < SourceNode.OuterVars.Count) {
 									if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 										SubInVars[i].SetObject(AllNodes[InnerVars[i].Node].OuterVars[InnerVars[i].OuterIndex].GetObject(false), false);
 									}
@@ -1546,7 +1544,7 @@ namespace Nodus {
 							}
 							
 							int Index = InnerVars[i].OuterIndex;
-							if (Index <= SourceNode.OuterVars.Count) {
+							if (Index < SourceNode.OuterVars.Count) {
 								if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 									val = AllNodes[InnerVars[i].Node].OuterVars[InnerVars[i].OuterIndex].GetObject(false);
 								}
@@ -1582,7 +1580,7 @@ namespace Nodus {
 						}
 						
 						int Index = InnerVars[0].OuterIndex;
-						if (Index <= SourceNode.OuterVars.Count) {
+						if (Index < SourceNode.OuterVars.Count) {
 							if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 								Struct = AllNodes[InnerVars[0].Node].OuterVars[InnerVars[0].OuterIndex].GetObject(false);
 							}
@@ -1634,7 +1632,7 @@ namespace Nodus {
 						}
 						
 						int Index = InnerVars[i].OuterIndex;
-						if (Index <= SourceNode.OuterVars.Count) {
+						if (Index < SourceNode.OuterVars.Count) {
 							if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 								val = AllNodes[InnerVars[i].Node].OuterVars[InnerVars[i].OuterIndex].GetObject(false);
 							}
@@ -1672,9 +1670,9 @@ namespace Nodus {
 					for (int i=0; i<Params.Length; i++) {
 						Params[i] = System.Type.GetType(MethodTypeNames[i]);
 					}
-					if (Info == null) {
-						Info = Instance.GetMethod(MemberName, Params);
-					}
+				}
+				if (Info == null) {
+					Info = Instance.GetMethod(MemberName, Params);
 				}
 			} else if (Info == null) {
 				Info = Instance.GetMethod(MemberName);
@@ -1709,7 +1707,7 @@ namespace Nodus {
 						}
 						
 						int OuterIndex = InnerVars[Index].OuterIndex;
-						if (OuterIndex <= SourceNode.OuterVars.Count) {
+						if (OuterIndex < SourceNode.OuterVars.Count) {
 							if (SourceNode.OuterVars[OuterIndex].GetObject(false) != null) {
 								Parameters[i] = AllNodes[InnerVars[Index].Node].OuterVars[InnerVars[Index].OuterIndex].GetObject(false);
 							}
@@ -1752,7 +1750,7 @@ namespace Nodus {
 							}
 							
 							int OuterIndex = Target.OuterIndex;
-							if (OuterIndex <= SourceNode.OuterVars.Count) {
+							if (OuterIndex < SourceNode.OuterVars.Count) {
 								if (SourceNode.OuterVars[OuterIndex].GetObject(false) != null) {
 									EventTarget = AllNodes[Target.Node].OuterVars[Target.OuterIndex].GetObject(false);
 								}
@@ -1777,10 +1775,9 @@ namespace Nodus {
 			
 			int OArr = 0;
 			
-			// Only parameters marked IsOut are written back here, not plain ref parameters as in
-			// Execute.
+			// Out and ref arguments are written back as in Execute.
 			for (int i=0; i<Parameters.Length; i++) {
-				if (Info.GetParameters()[i].IsOut) {
+				if (Info.GetParameters()[i].IsOut || Info.GetParameters()[i].ParameterType.IsByRef) {
 					OuterVars[OArr].SetObject(Parameters[i], false);
 					OArr++;
 				}
@@ -1807,9 +1804,9 @@ namespace Nodus {
 					for (int i=0; i<Params.Length; i++) {
 						Params[i] = System.Type.GetType(MethodTypeNames[i]);
 					}
-					if (Info == null) {
-						Info = Instance.GetMethod(MemberName, Params);
-					}
+				}
+				if (Info == null) {
+					Info = Instance.GetMethod(MemberName, Params);
 				}
 			} else if (Info == null) {
 				Info = Instance.GetMethod(MemberName);
@@ -1848,12 +1845,12 @@ namespace Nodus {
 									// step stay as captured here; a changed end pin does not alter
 									// this loop. A zero or negative step keeps the loop running
 									// until a Break node sets bShouldBreak.
-									for (double i = FirstNum; i <= SecondNum; i+= ThirdNum) {
+									for (double i = FirstNum; i <= SecondNum || bShouldBreak; i+= ThirdNum) {
 
-										// Break requests are checked at the top of each pass, so
-										// the body that called Break finishes its current run
-										// first; the flag is cleared here so the next run of this
-										// loop starts fresh.
+										// Break requests are checked at the top of each pass, and
+										// once more after the last, so the body that called Break
+										// finishes its current run first; the flag is cleared here
+										// so the next run of this loop starts fresh.
 										if (bShouldBreak) {
 											bBroke = true;
 											bShouldBreak = false;
@@ -1917,9 +1914,9 @@ namespace Nodus {
 					for (int i=0; i<Params.Length; i++) {
 						Params[i] = System.Type.GetType(MethodTypeNames[i]);
 					}
-					if (Info == null) {
-						Info = Instance.GetMethod(MemberName, Params);
-					}
+				}
+				if (Info == null) {
+					Info = Instance.GetMethod(MemberName, Params);
 				}
 			} else if (Info == null) {
 				Info = Instance.GetMethod(MemberName);
@@ -1953,12 +1950,12 @@ namespace Nodus {
 									// GV is cached from the runtime type of the first array seen
 									// and reused on later runs, so it assumes the input keeps the
 									// same type.
-									if (GV == null) {
+									if (GV == null && Parameters[0] != null) {
 										GV = Parameters[0].GetType().GetMethod("GetValue", new Type[]{typeof(int)});
 									}
 
 									if (GV != null) {
-										for (int i = FirstNum; i < SecondNum; i ++) {
+										for (int i = FirstNum; i < SecondNum || bShouldBreak; i ++) {
 
 											if (bShouldBreak) {
 												bBroke = true;
@@ -2031,9 +2028,9 @@ namespace Nodus {
 					for (int i=0; i<Params.Length; i++) {
 						Params[i] = System.Type.GetType(MethodTypeNames[i]);
 					}
-					if (Info == null) {
-						Info = Instance.GetMethod(MemberName, Params);
-					}
+				}
+				if (Info == null) {
+					Info = Instance.GetMethod(MemberName, Params);
 				}
 			} else if (Info == null) {
 				Info = Instance.GetMethod(MemberName);
@@ -2063,7 +2060,7 @@ namespace Nodus {
 									// straight to the completed path.
 									bool Num = (bool)Convert.ChangeType(Parameters[0], typeof(bool));
 									
-									while(Num) {
+									while(Num || bShouldBreak) {
 
 										if (bShouldBreak) {
 											bBroke = true;
@@ -2135,7 +2132,7 @@ namespace Nodus {
 						}
 						
 						int Index = InnerVars[InnerIndex].OuterIndex;
-						if (Index <= SourceNode.OuterVars.Count) {
+						if (Index < SourceNode.OuterVars.Count) {
 							if (SourceNode.OuterVars[Index].GetObject(false) != null) {
 								Parameters[i] = AllNodes[InnerVars[InnerIndex].Node].OuterVars[InnerVars[InnerIndex].OuterIndex].GetObject(false);
 							}

@@ -146,7 +146,7 @@ namespace Nodus
                 return Type.GetType(ObjText);
             }
 
-            if (TypeToUse.IsGenericType &&
+            if (TypeToUse != null && TypeToUse.IsGenericType &&
                             TypeToUse.GetGenericTypeDefinition() == typeof(SubTypeOf<>))
             {
                 // A fresh wrapper is created each call so the subtype named in ObjText is applied

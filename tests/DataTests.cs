@@ -43,6 +43,8 @@ namespace Nodus.Tests
 			Assert.Same(Other, Reference.DeepCopy().GetObject());
 			Assert.NotSame(Others, ReferencesCopy.UObjectArray);
 			Assert.Same(Other, ((UnityEngine.Object[])ReferencesCopy.GetObject())[0]);
+			TypeVar.VarType = "Nowhere.Gone, Nowhere";
+			Assert.Null(TypeVar.GetObject(true));
 		}
 
 		[Fact]

@@ -55,6 +55,24 @@ namespace Nodus.Tests
 		}
 
 		[Fact]
+		public void BreakInTheLastPassSkipsTheCompletedPinAndIsCleared()
+		{
+			TestGraph G = new TestGraph();
+			int For = G.Method(typeof(FlowControl), "ForLoop", 1, 1, 1);
+			int ForEach = G.Method(typeof(FlowControl), "ForEachLoop");
+			int Body = G.Record(For, 0);
+			G.Chain(Body, G.Method(typeof(FlowControl), "Break"));
+			G.Nodes[For].NextNodes = new[] { Body, G.Record("completed") };
+			G.Nodes[ForEach].NextNodes = new[] { G.Record("element"), For };
+			G.Chain(G.Event("OnTick"), ForEach);
+
+			G.Play("Update");
+			G.Graph.SendMessage("Update");
+
+			Assert.Equal(new object[] { 1, 1 }, Recorder.Values);
+		}
+
+		[Fact]
 		public void SwitchAndMultiExecPickTheirExecPin()
 		{
 			TestGraph G = new TestGraph();
@@ -120,9 +138,14 @@ namespace Nodus.Tests
 			G.Connect(Record, 0, Trigger, 0);
 			G.Chain(Trigger, Record);
 
+			G.Graph.subGraph.Variables.Add(new Variable(typeof(int), "Lives"));
+			G.Graph.subGraph.Variables[0].SetObject(3);
+			int Get = G.Add(Node.CreateInstance(G.Graph.subGraph.Variables[0], 0, false, G.Graph));
+			G.Chain(Record, G.Record(Get, 1));
+
 			G.Play("OnTriggerEnter");
 
-			Assert.Equal(new object[] { "kept" }, Recorder.Values);
+			Assert.Equal(new object[] { "kept", 3 }, Recorder.Values);
 		}
 
 		[Fact]

@@ -23,8 +23,24 @@ namespace Nodus.Tests
 			Assert.True(Node.CreateInstance(typeof(Recorder).GetMethod("Add")).Check());
 			Assert.False(Node.CreateInstance(typeof(Recorder).GetMethod("Hidden")).Check());
 			Assert.True(Node.CreateInstance(typeof(UnityEngine.Debug).GetMethod("Log")).Check());
+			Assert.True(Node.CreateInstance(typeof(GlobalScript).GetMethod("Run")).Check());
 			Assert.False(Missing.Check());
 			Assert.False(Missing.bExists);
+		}
+
+		[Fact]
+		public void NodesCheckedBeforeOrAfterARunStillFindTheirMethod()
+		{
+			TestGraph G = new TestGraph();
+			int Checked = G.Method(typeof(Recorder), "Add", 2, 3);
+			int Unchecked = G.Method(typeof(Recorder), "Add", 4, 5);
+			G.Chain(G.Event("OnBegin"), Checked, Unchecked, G.Record(Checked, 0));
+			G.Nodes[Checked].Check();
+
+			G.Play();
+
+			Assert.Equal(new object[] { 5 }, Recorder.Values);
+			Assert.True(G.Nodes[Unchecked].Check());
 		}
 
 		[Fact]

@@ -105,3 +105,14 @@ namespace Nodus.Tests
 		public int Y;
 	}
 }
+
+/// <summary>
+/// A user's script outside any namespace.
+/// </summary>
+public static class GlobalScript
+{
+	[Nodus.NFUNCTION]
+	public static void Run()
+	{
+	}
+}
