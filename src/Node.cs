@@ -104,7 +104,7 @@ namespace Nodus {
 		[System.NonSerialized]
 		private MethodInfo GenInfo;
 		[System.NonSerialized]
-		private MethodInfo GV;
+		private MethodInfo GetValueInfo;
 		[System.NonSerialized]
 		private NNodeDebug NND;
 		[System.NonSerialized]
@@ -1947,14 +1947,14 @@ namespace Nodus {
 									// exposing that method can be walked.
 									int SecondNum = Helper.GetArrayLength(Parameters[0]);
 
-									// GV is cached from the runtime type of the first array seen
+									// GetValueInfo is cached from the runtime type of the first array seen
 									// and reused on later runs, so it assumes the input keeps the
 									// same type.
-									if (GV == null && Parameters[0] != null) {
-										GV = Parameters[0].GetType().GetMethod("GetValue", new Type[]{typeof(int)});
+									if (GetValueInfo == null && Parameters[0] != null) {
+										GetValueInfo = Parameters[0].GetType().GetMethod("GetValue", new Type[]{typeof(int)});
 									}
 
-									if (GV != null) {
+									if (GetValueInfo != null) {
 										for (int i = FirstNum; i < SecondNum || bShouldBreak; i ++) {
 
 											if (bShouldBreak) {
@@ -1964,7 +1964,7 @@ namespace Nodus {
 											}
 
 											if (Parameters[0] != null) {
-												object res = GV.Invoke (Parameters [0], new object[] {i});
+												object res = GetValueInfo.Invoke (Parameters [0], new object[] {i});
 												if (res != null) {
 													OuterVars[0].SetObject(res, false);
 												} else {
