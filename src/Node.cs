@@ -1947,9 +1947,9 @@ namespace Nodus {
 									// exposing that method can be walked.
 									int SecondNum = Helper.GetArrayLength(Parameters[0]);
 
-									// GetValueInfo is cached from the runtime type of the first array seen
-									// and reused on later runs, so it assumes the input keeps the
-									// same type.
+									// GetValueInfo is cached from the runtime type of the first
+									// array seen and reused on later runs, so it assumes the input
+									// keeps the same type.
 									if (GetValueInfo == null && Parameters[0] != null) {
 										GetValueInfo = Parameters[0].GetType().GetMethod("GetValue", new Type[]{typeof(int)});
 									}
